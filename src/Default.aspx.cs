@@ -78,9 +78,9 @@ namespace VideoConverterSite
         }
         public void ConvertVideoFromBlob(string _containerName,string _inputName,string _outputName)
         {
-            // Both names are lowercased, so the blob read and the blob written may differ in case
-            // from the name shown in the grid.
-            string inputFilename = _inputName.ToLower();
+            // The input is read under the name that the row gives; the output name is lowercased,
+            // so the blob written may differ in case from the name typed.
+            string inputFilename = _inputName;
             string outputFilename = _outputName.ToLower();
 
             //use blob container for the _containerName
@@ -150,6 +150,8 @@ namespace VideoConverterSite
             psi.WorkingDirectory = System.IO.Path.GetDirectoryName(psi.FileName);
             psi.RedirectStandardError = true;
             psi.RedirectStandardOutput = true;
+            p.OutputDataReceived += (sender, e) => outputSB.AppendLine(e.Data);
+            p.ErrorDataReceived += (sender, e) => outputSB.AppendLine(e.Data);
 
             p.Start();
 
