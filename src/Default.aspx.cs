@@ -96,12 +96,13 @@ namespace VideoConverterSite
             // to the input name reuses the same path.
             inputBlob.DownloadToFile(localInputPath);
 
-            //convert the video
-            ConvertVideo(localInputPath, localOutputPath);
-
-            //upload the new video
-            CloudBlob outputBlob = videoBlv.GetBlobReference(outputFilename);
-            outputBlob.UploadFile(localOutputPath);
+            //convert the video; a failed conversion uploads nothing and the page shows its report
+            if (ConvertVideo(localInputPath, localOutputPath) == 0)
+            {
+                //upload the new video
+                CloudBlob outputBlob = videoBlv.GetBlobReference(outputFilename);
+                outputBlob.UploadFile(localOutputPath);
+            }
 
             //delete local storage
             System.IO.File.Delete(localInputPath);
@@ -123,7 +124,7 @@ namespace VideoConverterSite
             return fullPath;
         }
 
-        protected void ConvertVideo(string localInputFilename, string localOutputFilename)
+        protected int ConvertVideo(string localInputFilename, string localOutputFilename)
         {
             // Quotes are stripped so a path cannot close the quoted argument early; -y lets ffmpeg
             // overwrite an existing output file.
@@ -131,39 +132,41 @@ namespace VideoConverterSite
                                            localInputFilename.Replace("\"", ""), 
                                            localOutputFilename.Replace("\"", ""));
             
-            ExecuteCommand(@"ffmpeg\ffmpeg.exe", cmdArgs);
+            return ExecuteCommand(@"ffmpeg\ffmpeg.exe", cmdArgs);
         }
 
         protected int ExecuteCommand(string cmdPath, string arguments)
         {
-            Process p = new Process();
-            ProcessStartInfo psi = p.StartInfo;
-            psi.UseShellExecute = false;
-            psi.CreateNoWindow = true;
+            using (Process p = new Process())
+            {
+                ProcessStartInfo psi = p.StartInfo;
+                psi.UseShellExecute = false;
+                psi.CreateNoWindow = true;
 
 
-            // The converter path is resolved relative to the site root and also used as the
-            // working directory.
-            psi.FileName = Server.MapPath(cmdPath);
+                // The converter path is resolved relative to the site root and also used as the
+                // working directory.
+                psi.FileName = Server.MapPath(cmdPath);
 
-            psi.Arguments = arguments;
-            psi.WorkingDirectory = System.IO.Path.GetDirectoryName(psi.FileName);
-            psi.RedirectStandardError = true;
-            psi.RedirectStandardOutput = true;
-            p.OutputDataReceived += (sender, e) => outputSB.AppendLine(e.Data);
-            p.ErrorDataReceived += (sender, e) => outputSB.AppendLine(e.Data);
+                psi.Arguments = arguments;
+                psi.WorkingDirectory = System.IO.Path.GetDirectoryName(psi.FileName);
+                psi.RedirectStandardError = true;
+                psi.RedirectStandardOutput = true;
+                p.OutputDataReceived += (sender, e) => outputSB.AppendLine(e.Data);
+                p.ErrorDataReceived += (sender, e) => outputSB.AppendLine(e.Data);
 
-            p.Start();
+                p.Start();
 
-            // Asynchronously read the standard output of the spawned process. 
-            // This raises OutputDataReceived events for each line of output.
-            p.BeginErrorReadLine();
-            p.BeginOutputReadLine();
+                // Asynchronously read the standard output of the spawned process. 
+                // This raises OutputDataReceived events for each line of output.
+                p.BeginErrorReadLine();
+                p.BeginOutputReadLine();
 
-            p.WaitForExit();
+                p.WaitForExit();
 
-            TimeSpan duration = p.ExitTime - p.StartTime;
-            return p.ExitCode;
+                TimeSpan duration = p.ExitTime - p.StartTime;
+                return p.ExitCode;
+            }
 
         }
 
@@ -171,7 +174,7 @@ namespace VideoConverterSite
         {
             if (e.Row != null && e.Row.RowType == DataControlRowType.DataRow)
             {
-                ((HyperLink)(e.Row.FindControl("lnkUrl"))).NavigateUrl = blobClient.BaseUri.AbsoluteUri + "/" + _containerName + "/";
+                ((HyperLink)(e.Row.FindControl("lnkUrl"))).NavigateUrl = (string)DataBinder.Eval(e.Row.DataItem, "Uri.AbsoluteUri");
             }
         }
     }

@@ -37,8 +37,6 @@ namespace Microsoft.WindowsAzure.StorageClient
 
         internal CloudBlobClient(Blob.CloudBlobClient client) { this.client = client; }
 
-        public Uri BaseUri => client.BaseUri;
-
         public CloudBlobContainer GetContainerReference(string containerName) =>
             new CloudBlobContainer(client.GetContainerReference(containerName));
     }

@@ -42,6 +42,7 @@ namespace VideoConverterSite.Tests
             string page = new WebClient().DownloadString(Site);
             Assert.Contains("/videos/" + first + "<", page);
             Assert.Contains("/videos/" + second + "<", page);
+            Assert.Contains("/videos/" + first + "\">", page);
         }
 
         [Fact]
