@@ -84,14 +84,14 @@ namespace VideoConverterSite
             string outputFilename = _outputName.ToLower();
 
             //use blob container for the _containerName
-            CloudBlobContainer videoBlv = blobClient.GetContainerReference(_containerName);
-            videoBlv.CreateIfNotExist();
+            CloudBlobContainer videoContainer = blobClient.GetContainerReference(_containerName);
+            videoContainer.CreateIfNotExist();
 
             string localInputPath = GetLocalPath(inputFilename);
             string localOutputPath = GetLocalPath(outputFilename);
 
             //download file
-            CloudBlob inputBlob = videoBlv.GetBlobReference(inputFilename);
+            CloudBlob inputBlob = videoContainer.GetBlobReference(inputFilename);
             // The downloaded and converted files share one local folder, so an output name equal
             // to the input name reuses the same path.
             inputBlob.DownloadToFile(localInputPath);
@@ -100,7 +100,7 @@ namespace VideoConverterSite
             if (ConvertVideo(localInputPath, localOutputPath) == 0)
             {
                 //upload the new video
-                CloudBlob outputBlob = videoBlv.GetBlobReference(outputFilename);
+                CloudBlob outputBlob = videoContainer.GetBlobReference(outputFilename);
                 outputBlob.UploadFile(localOutputPath);
             }
 
