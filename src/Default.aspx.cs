@@ -164,7 +164,6 @@ namespace VideoConverterSite
 
                 p.WaitForExit();
 
-                TimeSpan duration = p.ExitTime - p.StartTime;
                 return p.ExitCode;
             }
 
